@@ -1,0 +1,6 @@
+namespace MobileHD
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}
