@@ -1,4 +1,5 @@
 using System;
+using EMRegSysLib;
 using System.Windows.Media;
 namespace MobileHD {
     /// <summary>
