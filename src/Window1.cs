@@ -1889,10 +1889,11 @@ namespace MobileHD {
             System.Xml.XmlNode xmlAudioBitrate = xmlVEncoders.SelectSingleNode("vBitrate/@vlValues");
             if (xmlAudioBitrate != null)
             {
+                // lUserChoice indexes the profile's full list, so the chosen bitrate is looked up
+                // there rather than taken from the reduced min/middle/max combo.
+                string[] stdBitrates = xmlAudioBitrate.Value.Split(';');
                 xmlAudioBitrate = xmlVEncoders.SelectSingleNode("vBitrate/@lUserChoice");
-                // This index refers to the reduced min/middle/max combo, not to the profile's full
-                // list. With more than three profile values they point at different entries.
-                xmlAudioBitrate.Value = comboAudioBitrate.SelectedIndex.ToString();
+                xmlAudioBitrate.Value = System.Array.IndexOf(stdBitrates, comboAudioBitrate.Text).ToString();
             }
 
 
