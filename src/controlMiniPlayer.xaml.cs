@@ -133,6 +133,32 @@ namespace MobileHD
             IsFullScreen = false;
         }
 
+        /// <summary>
+        /// Creates the player, hosts its video window in borderPlayerVideoDisplay and binds the
+        /// player to it with the same 12-pixel inset as ResizePlayerWindow. The slider spans the
+        /// media's length once it opens.
+        /// </summary>
+        private void CreatePlayerWindow()
+        {
+            ClosePlayerWindow();
+            oPlayer = new HDX4MediaPlayer2Impl();
+            oPlayer.OnStop += new PlayerStopHandler(player_OnStop);
+            oPlayer.OnMediaOpened += new PlayerOpenedHandler(dLength => { slider.Minimum = 0; slider.Maximum = dLength; });
+
+            picBox = new PictureBox();
+            picBox.BackColor = System.Drawing.Color.Black;
+            host = new WindowsFormsHost();
+            host.Child = picBox;
+            borderPlayerVideoDisplay.Child = host;
+            picBoxHwnd = picBox.Handle;
+
+            if (borderPlayerVideoDisplay.ActualWidth > 0 && borderPlayerVideoDisplay.ActualHeight > 0)
+            {
+                oPlayer.SetWindowHandle(picBoxHwnd.ToInt32(), 0, 0, (int)(borderPlayerVideoDisplay.ActualWidth - 12), (int)borderPlayerVideoDisplay.ActualHeight);
+                oPlayer.SetWindowSize((int)(borderPlayerVideoDisplay.ActualWidth - 12), (int)borderPlayerVideoDisplay.ActualHeight);
+            }
+        }
+
         #region PLAYER
 
         public void miniPlayer_OpenFile(string title, string filename)
