@@ -286,7 +286,8 @@ namespace MobileHD
 
             if (settings.dSplitSeconds > 0)
             {
-                args.AppendFormat(inv, "-f segment -segment_time {0} -reset_timestamps 1 -segment_start_number 1 \"{1}\"", settings.dSplitSeconds, item.sOutDir + item.sName + "_%d." + item.sExt);
+                // Parts can only begin at key frames, so one is forced at each part's start.
+                args.AppendFormat(inv, "-force_key_frames \"expr:gte(t,n_forced*{0})\" -f segment -segment_time {0} -reset_timestamps 1 -segment_start_number 1 \"{1}\"", settings.dSplitSeconds, item.sOutDir + item.sName + "_%d." + item.sExt);
             }
             else
             {
