@@ -7,31 +7,17 @@ namespace MobileHD
     public class VideoDVDListData : System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>
     {
         /// <summary>
-        /// A title or chapter row. Visibility, TitleNode and IsSelected are bound, so their
-        /// changes are told to the list.
+        /// A title or chapter row. Visibility and TitleNode are bound, so their changes are told
+        /// to the list.
         /// </summary>
-        public class VideoDVDListItem : System.ComponentModel.INotifyPropertyChanged
+        public class VideoDVDListItem : VideoListItem
         {
-            private bool m_bIsSelected;
             private System.Windows.Visibility m_eVisibility = System.Windows.Visibility.Visible;
             private string m_sTitleNode = "";
 
-            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
-
-            public string FileName { get; set; }
-            public string FileDuration { get; set; }
-            /// <summary>
-            /// Path of the disc's VIDEO_TS.IFO.
-            /// </summary>
-            public string FileLink { get; set; }
-            public string FileScreensize { get; set; }
-            public string FileFramerate { get; set; }
-            public string MetaTitle { get; set; }
-            public string MetaComment { get; set; }
-            public string CoverLink { get; set; }
-
             /// <summary>
             /// Title number on the disc, starting at 1. Chapter rows carry their title's number.
+            /// FileLink is the path of the disc's VIDEO_TS.IFO.
             /// </summary>
             public int iTitle { get; set; }
             /// <summary>
@@ -54,19 +40,6 @@ namespace MobileHD
             public System.Collections.ArrayList ColSubpictureIDs { get; set; }
             public int iSelectedSubpicture { get; set; }
 
-            public double dCutStartPosition { get; set; }
-            public double dCutStopPosition { get; set; }
-
-            public bool IsSelected
-            {
-                get { return m_bIsSelected; }
-                set
-                {
-                    m_bIsSelected = value;
-                    NotifyPropertyChanged("IsSelected");
-                }
-            }
-
             public System.Windows.Visibility Visibility
             {
                 get { return m_eVisibility; }
@@ -88,14 +61,6 @@ namespace MobileHD
                 {
                     m_sTitleNode = value;
                     NotifyPropertyChanged("TitleNode");
-                }
-            }
-
-            private void NotifyPropertyChanged(string sName)
-            {
-                if (PropertyChanged != null)
-                {
-                    PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(sName));
                 }
             }
         }
