@@ -478,7 +478,7 @@ namespace MobileHD
         /// <summary>
         /// Runs a tool from PATH and returns what it printed.
         /// </summary>
-        public static string RunTool(string sTool, string sArguments)
+        private static string RunTool(string sTool, string sArguments)
         {
             System.Diagnostics.ProcessStartInfo info = new System.Diagnostics.ProcessStartInfo(sTool, sArguments);
             info.UseShellExecute = false;
@@ -496,7 +496,7 @@ namespace MobileHD
         /// <summary>
         /// Seconds as the details panel shows times, e.g. "01 : 02 : 05".
         /// </summary>
-        public static string FormatTime(double dSeconds)
+        private static string FormatTime(double dSeconds)
         {
             int iTime = (int)dSeconds;
             return string.Format("{0:D2} : {1:D2} : {2:D2}", iTime / 3600, iTime / 60 % 60, iTime % 60);
