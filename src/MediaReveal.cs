@@ -22,6 +22,10 @@ namespace MobileHD
         public string sMetaTitle;
         public string sMetaAlbum;
         public string sMetaComment;
+        /// <summary>
+        /// The same file's playing time in seconds, 0 when unknown.
+        /// </summary>
+        public double dFileDuration;
 
         private const int DVD_SECTOR = 2048;
 
@@ -47,6 +51,7 @@ namespace MobileHD
         {
             sFileDuration = sFileBitrate = sScreenSize = sFramerate = sChannels = sSampleRate = "";
             sVideoBitrate = sAudioBitrate = sMetaArtist = sMetaTitle = sMetaAlbum = sMetaComment = "";
+            dFileDuration = 0;
 
             string stdOutput;
             try
@@ -92,10 +97,10 @@ namespace MobileHD
                 }
             }
 
-            double dSeconds = GetNumber(values, "format.duration");
-            if (dSeconds > 0)
+            dFileDuration = GetNumber(values, "format.duration");
+            if (dFileDuration > 0)
             {
-                sFileDuration = FormatTime(dSeconds);
+                sFileDuration = FormatTime(dFileDuration);
             }
             sFileBitrate = FormatBitrate(values, "format.bit_rate");
             if (sVideo != null)

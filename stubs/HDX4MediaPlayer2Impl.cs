@@ -35,7 +35,7 @@ namespace HDX4MediaPlayer2
         {
             MobileHD.MediaReveal reveal = new MobileHD.MediaReveal();
             reveal.AnalyzeFile(sFileName);
-            SetOpened(sFileName, null, reveal.sScreenSize, MobileHD.MediaReveal.GetDuration(sFileName));
+            SetOpened(sFileName, null, reveal.sScreenSize, reveal.dFileDuration);
         }
 
         public void OpenDVD(string sIfoPath, int iTitle)
