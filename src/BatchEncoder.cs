@@ -229,6 +229,15 @@ namespace MobileHD
             System.Globalization.CultureInfo inv = System.Globalization.CultureInfo.InvariantCulture;
             System.Text.StringBuilder args = new System.Text.StringBuilder("-y -v error -nostats -progress pipe:1 ");
             string stdVideo = "0:v:0";
+            string stdResize = null;
+            if (settings.iResizeMode == 1)
+            {
+                stdResize = string.Format("scale={0}:{1}:force_original_aspect_ratio=decrease,pad={0}:{1}:(ow-iw)/2:(oh-ih)/2,setsar=1", settings.iWidth, settings.iHeight);
+            }
+            else if (settings.iResizeMode == 2)
+            {
+                stdResize = string.Format("scale={0}:{1},setsar=1", settings.iWidth, settings.iHeight);
+            }
             if (item.iTitle > 0)
             {
                 // The DVD title arrives as an MPEG program stream on standard input; seeking in it
@@ -241,8 +250,10 @@ namespace MobileHD
                 args.Append(item.iAudioID >= 0 ? string.Format("-map 0:i:0x{0:X} ", item.iAudioID) : "-map 0:a:0? ");
                 if (item.iSubpictureID >= 0)
                 {
-                    args.AppendFormat("-filter_complex \"[0:v:0][0:i:0x{0:X}]overlay[burned]\" ", item.iSubpictureID);
+                    // ffmpeg takes no -vf beside -filter_complex, so the resize joins the overlay's chain.
+                    args.AppendFormat("-filter_complex \"[0:v:0][0:i:0x{0:X}]overlay{1}[burned]\" ", item.iSubpictureID, stdResize != null ? "," + stdResize : "");
                     stdVideo = "[burned]";
+                    stdResize = null;
                 }
                 args.Append("-map " + stdVideo + " ");
             }
@@ -261,13 +272,9 @@ namespace MobileHD
             }
 
             args.AppendFormat(inv, "-c:v {0} -b:v {1}k -pix_fmt yuv420p ", settings.sVideoEncoder, settings.iVideoBitrate);
-            if (settings.iResizeMode == 1)
+            if (stdResize != null)
             {
-                args.AppendFormat("-vf \"scale={0}:{1}:force_original_aspect_ratio=decrease,pad={0}:{1}:(ow-iw)/2:(oh-ih)/2,setsar=1\" ", settings.iWidth, settings.iHeight);
-            }
-            else if (settings.iResizeMode == 2)
-            {
-                args.AppendFormat("-vf \"scale={0}:{1},setsar=1\" ", settings.iWidth, settings.iHeight);
+                args.Append("-vf \"" + stdResize + "\" ");
             }
             if (settings.sFrameRate != null)
             {

@@ -120,5 +120,31 @@ namespace MobileHD.Tests
             Assert.Equal("2", reveal.sChannels);
             Assert.InRange(MediaReveal.GetDuration(stdFile), 2.2, 2.6);
         }
+
+        [Fact]
+        public void BurnsTheSubpictureIntoAResizedDVDTitleWithTheChosenAudio()
+        {
+            string stdOut = TestMedia.NewFolder();
+            string stdProfile = Profile("MobilePhone.xml",
+                "m_CmFile/m_CmVideo/vEncoders/*[1]/iResize_width/@value", "176",
+                "m_CmFile/m_CmVideo/vEncoders/*[1]/iResize_height/@value", "144");
+            long lDuration = new MediaReveal().ReadVideoDVD(TestMedia.DvdIfo)[2].lDuration;
+            BatchEncoder encoder = new BatchEncoder();
+
+            encoder.AddVideoDVD(OnProgress, OnStop, TestMedia.DvdIfo, 3, stdOut, 0, lDuration / 10000000, 0x81, 0x20, "MYDISC Title 3", "mp4", stdProfile, 0, 0);
+            encoder.Run();
+            WaitForStop();
+
+            string stdFile = stdOut + "MYDISC Title 3.mp4";
+            MediaReveal reveal = new MediaReveal();
+            reveal.AnalyzeFile(stdFile);
+            Assert.Equal("176 x 144", reveal.sScreenSize);
+            Assert.InRange(MediaReveal.GetDuration(stdFile), 2.8, 3.2);
+            // The title is black under a white subpicture box; its first audio stream is silent
+            // (about -91 dB), the second a tone.
+            string stdLevels = TestMedia.Run("ffmpeg", "-i \"" + stdFile + "\" -vf signalstats,metadata=print:key=lavfi.signalstats.YMAX -af volumedetect -f null -", stdOut);
+            Assert.Matches("YMAX=2[0-9][0-9]", stdLevels);
+            Assert.Matches("max_volume: -[0-5]?[0-9]\\.", stdLevels);
+        }
     }
 }

@@ -45,7 +45,7 @@ namespace MobileHD.Tests
         {
             System.Collections.Generic.List<MediaReveal.DVDTitle> titles = new MediaReveal().ReadVideoDVD(TestMedia.DvdIfo);
 
-            Assert.Equal(2, titles.Count);
+            Assert.Equal(3, titles.Count);
             MediaReveal.DVDTitle first = titles[0];
             Assert.Equal(1, first.iTitle);
             Assert.Equal("720 x 576", first.sScreenSize);
@@ -63,6 +63,12 @@ namespace MobileHD.Tests
             Assert.Equal(2, second.iTitle);
             Assert.Single(second.ChapterStarts);
             Assert.InRange(second.lDuration / 10000000.0, 2.8, 3.2);
+
+            MediaReveal.DVDTitle third = titles[2];
+            Assert.Equal(2, third.iTitleSet);
+            Assert.Equal(new object[] { "de", "fr" }, third.Languages.ToArray());
+            Assert.Equal(new object[] { 0x80, 0x81 }, third.LanguageIDs.ToArray());
+            Assert.Equal(new object[] { 0x20 }, third.SubpictureIDs.ToArray());
             Assert.Equal("MYDISC", MediaReveal.GetDiscName(TestMedia.DvdIfo));
         }
 
