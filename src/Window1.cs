@@ -3398,11 +3398,15 @@ namespace MobileHD {
                 btnCancel.Visibility = System.Windows.Visibility.Hidden;
 
                 // Deletes the output that was in progress when Cancel was pressed, using the last
-                // path reported by OnConvertProgress.
+                // path reported by OnConvertProgress, if one was reported.
+                bool bCanceled = bConvertCanceled;
                 if (bConvertCanceled)
                 {
                     bConvertCanceled = false;
-                    System.IO.File.Delete(this.sCurConvertPath);
+                    if (this.sCurConvertPath != null)
+                    {
+                        System.IO.File.Delete(this.sCurConvertPath);
+                    }
                 }
                 this.sCurConvertPath = null;
                 this.bConverting = false;
@@ -3410,9 +3414,9 @@ namespace MobileHD {
                 txtConvertStartTime.Text = "00 : 00 : 00";
                 txtConvertStopTime.Text = "00 : 00 : 00";
 
-                // Runs whenever the final branch is reached, cancelled or not. The arguments
-                // request an immediate forced shutdown.
-                if (this.checkBoxShutdown.IsChecked == true)
+                // Runs when the run ended without a cancel. The arguments request an immediate
+                // forced shutdown.
+                if (this.checkBoxShutdown.IsChecked == true && !bCanceled)
                 {
                     System.Diagnostics.Process.Start("Shutdown", "-s -f -t 0");
                 }
@@ -3530,10 +3534,14 @@ namespace MobileHD {
                 btnDone.Visibility = System.Windows.Visibility.Visible;
                 btnCancel.Visibility = System.Windows.Visibility.Hidden;
 
+                bool bCanceled = bConvertCanceled;
                 if (bConvertCanceled)
                 {
                     bConvertCanceled = false;
-                    System.IO.File.Delete(this.sCurConvertPath);
+                    if (this.sCurConvertPath != null)
+                    {
+                        System.IO.File.Delete(this.sCurConvertPath);
+                    }
                 }
                 this.sCurConvertPath = null;
                 this.bConverting = false;
@@ -3541,7 +3549,7 @@ namespace MobileHD {
                 txtConvertStartTime.Text = "00 : 00 : 00";
                 txtConvertStopTime.Text = "00 : 00 : 00";
 
-                if (this.checkBoxShutdown.IsChecked == true)
+                if (this.checkBoxShutdown.IsChecked == true && !bCanceled)
                 {
                     System.Diagnostics.Process.Start("Shutdown", "-s -f -t 0");
                 }
