@@ -831,9 +831,13 @@ namespace MobileHD {
             System.Xml.XmlNode xmlNode1 = xmlElementMobileHD.SelectSingleNode("/MobileHD/Update/@UPDATE_TXT_CONNECTING");
             this.txtUpdateText.Text = xmlNode1.Value;
 
-            // Marks the check as manual so RunWorkerCompleted fills the open dialog.
+            // Marks the check as manual so RunWorkerCompleted fills the open dialog. A check that
+            // is still running, such as the automatic one at start, reports there too.
             this.bAutoUpdate = false;
-            this.BackUpdate.RunWorkerAsync();
+            if (!this.BackUpdate.IsBusy)
+            {
+                this.BackUpdate.RunWorkerAsync();
+            }
             this.gridUpdate.Visibility = System.Windows.Visibility.Visible;
 
         }
