@@ -2069,10 +2069,13 @@ namespace MobileHD {
         {
             this.eSourceType = eSOURCE_TYPE.SOURCE_TYPE_FILE;
             VideoFileListData.VideoFileListItem vFileItem = new VideoFileListData.VideoFileListItem();
-            // Everything after the last backslash, then everything before the last dot. Example:
-            // "C:\v\clip.mp4" gives "clip".
+            // Everything after the last backslash, then everything before the last dot, if there
+            // is one. Example: "C:\v\clip.mp4" gives "clip".
             string tmpName = sInputFile.Remove(0, sInputFile.LastIndexOf(@"\") + 1);
-            tmpName = tmpName.Remove(tmpName.LastIndexOf("."));
+            if (tmpName.LastIndexOf(".") >= 0)
+            {
+                tmpName = tmpName.Remove(tmpName.LastIndexOf("."));
+            }
             vFileItem.FileName = tmpName;
 
             string tmpFormat = sInputFile.Remove(0, sInputFile.LastIndexOf(".") + 1);
