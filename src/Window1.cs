@@ -3773,12 +3773,18 @@ namespace MobileHD {
                 VideoFileListData.VideoFileListItem vFileItem = (this.listViewVideoFiles.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoFileListData.VideoFileListItem>)[iValue];
 
                 // A stored cut is loaded into the dialog only when its stop position is above 0.
+                // Otherwise the dialog starts empty, as after Reset.
                 if (vFileItem.dCutStopPosition > 0)
                 {
 
                     this.dStartPosition = vFileItem.dCutStartPosition;
                     this.dStopPosition = vFileItem.dCutStopPosition;
                     this.CalculateValues();
+                }
+                else
+                {
+                    tbStartTime.Text = tbEndTime.Text = tbDurationTime.Text = "00:00:00";
+                    this.dStartPosition = this.dStopPosition = this.dDuration = 0;
                 }
                 //Open MiniPlayer...
                 contrCutPlayer.miniPlayer_OpenFile(vFileItem.FileName, vFileItem.FileLink);
@@ -3813,6 +3819,11 @@ namespace MobileHD {
                     this.dStartPosition = vDVDItem.dCutStartPosition;
                     this.dStopPosition = vDVDItem.dCutStopPosition;
                     this.CalculateValues();
+                }
+                else
+                {
+                    tbStartTime.Text = tbEndTime.Text = tbDurationTime.Text = "00:00:00";
+                    this.dStartPosition = this.dStopPosition = this.dDuration = 0;
                 }
 
                 //Open MiniPlayer...
