@@ -1853,12 +1853,12 @@ namespace MobileHD {
             catch
             {
             }
-            // The stereo mode is written back only when the audio combo holds six entries. With
-            // the three-entry lists built by SyncVideoProfile, the profile's own value is kept.
+            // The stereo mode is written back whenever the channel combo is enabled, which
+            // SyncVideoProfile does for profiles that have a stereo-mode node.
             if (xmlStereoMode != null)
             {
                 //if  Mono or Stereo is available
-                if (this.comboAudioBitrate.Items.Count == 6)
+                if (this.comboChannels.IsEnabled)
                 {
                     //have to be multiple 48kHz
                     if (comboChannels.SelectedIndex == 0)
