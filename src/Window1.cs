@@ -1132,6 +1132,7 @@ namespace MobileHD {
             regKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(stdSubKey);
             // The color is saved as soon as it changes, separately from SaveSettings.
             regKey.SetValue("Color", comboColor.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+            regKey.Close();
         }
 
         //Application Settings
@@ -2050,9 +2051,8 @@ namespace MobileHD {
                     // extension.
                     Int32 index = ext.LastIndexOf(".");
                     ext = ext.Remove(0, index + 1);
-                    // A plain substring test against the whole filter string. Any lower-cased
-                    // extension that appears anywhere in it is accepted.
-                    if (stdFileFilter.Contains(ext.ToLower()))
+                    // The lower-cased extension must be one of the filter's "*.ext" patterns.
+                    if (System.Array.IndexOf(stdFileFilter.Split('|')[1].Split(';'), "*." + ext.ToLower()) >= 0)
                     {
                         VideoFileListData.VideoFileListItem vFileItem = addVideoFile(filename);
 
@@ -2811,6 +2811,10 @@ namespace MobileHD {
             if (itemMain.CoverLink != null)
             {
                 this.imgInfoCover.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(itemMain.CoverLink));
+            }
+            else
+            {
+                this.imgInfoCover.Source = null;
             }
 
             //Close Player
