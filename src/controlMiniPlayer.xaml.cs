@@ -77,7 +77,7 @@ namespace MobileHD
                 
                 IntPtr wndHandle = new WindowInteropHelper(mainWindow).Handle;
                 // IsFullScreen records the last mode requested here or by the full-screen button,
-                // and player_OnStop resets it to false.
+                // and player_OnStop and ClosePlayerWindow reset it to false.
                 if(IsFullScreen)
                 {
                     oPlayer.SwitchIntoFullScreen(0, wndHandle.ToInt32());
@@ -124,6 +124,7 @@ namespace MobileHD
                 borderPlayerVideoDisplay.Child = rectPlayerVideoDisplayBG;
                 slider.Value = 0;
                 bMediaLoaded = false;
+                IsFullScreen = false;
             }
 
         }
@@ -331,11 +332,13 @@ namespace MobileHD
                             pf = System.Drawing.Imaging.PixelFormat.Format16bppRgb555;
                             break;
                         default:
+                            Marshal.FreeHGlobal(pBuf);
                             return;
                     }
                     bitmap = new Bitmap(pWidth, pHeight, pf);
                     System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, pWidth, pHeight);
                     System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadWrite, bitmap.PixelFormat);
+                    Marshal.FreeHGlobal(pBuf);
                     pBuf = bitmapData.Scan0;
                     // GetSnapshot writes directly into the locked bitmap memory, so the bitmap's
                     // own width, height and stride are passed. UnlockBits must follow the write
@@ -344,9 +347,11 @@ namespace MobileHD
                     bitmap.UnlockBits(bitmapData);
                     string fileName = ofd.FileName;
                     bitmap.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    bitmap.Dispose();
                 }
-                catch
+                catch (Exception ex)
                 {
+                    System.Windows.MessageBox.Show("The snapshot could not be saved: " + ex.Message);
                 }
             }
         }
