@@ -6,7 +6,7 @@ namespace MobileHD {
     /// Interaction logic for Window1.xaml
     /// </summary>
 
-    public partial class Window1 : System.Windows.Window, System.Windows.Markup.IComponentConnector
+    public partial class Window1 : System.Windows.Window
     {
         //regSys Variables
         private int g_iMaxDemoDays = 3;     //number of wholes days it was possible to test the full-version 
@@ -989,25 +989,25 @@ namespace MobileHD {
                 if (cUpdate.bNewVersionFound)
                 {
                     m_bUpdateAvailable = true;
-                    this.m_eUpdateState = MobileHD.Window1.UpdateState.NewVersionFound;
+                    this.m_eUpdateState = UpdateState.NewVersionFound;
                     this.sUpdateLink = cUpdate.sUpdateUrl;
                     return;
                 }
                 if ((cUpdate.bOldVersionFound || cUpdate.bCurVersionFound) && !cUpdate.bNewVersionFound)
                 {
-                    this.m_eUpdateState = MobileHD.Window1.UpdateState.NoNewVersionFound;
+                    this.m_eUpdateState = UpdateState.NoNewVersionFound;
                     return;
                 }
 
                 if (!cUpdate.bOldVersionFound && !cUpdate.bCurVersionFound && !cUpdate.bNewVersionFound)
                 {
-                    this.m_eUpdateState = MobileHD.Window1.UpdateState.NoVersionFound;
+                    this.m_eUpdateState = UpdateState.NoVersionFound;
                     return;
                 }
             }
             else
             {
-                this.m_eUpdateState = MobileHD.Window1.UpdateState.NoVersionFound;
+                this.m_eUpdateState = UpdateState.NoVersionFound;
             }
         }
 
@@ -1444,7 +1444,7 @@ namespace MobileHD {
 
                 videorateSlider.Minimum = iMin;
                 videorateSlider.Maximum = iMax;
-                videorateSlider.Value = (System.Double)iMax;
+                videorateSlider.Value = iMax;
 
             }
             else
@@ -1462,15 +1462,15 @@ namespace MobileHD {
                 // qualitySlider snaps to 0, 1 or 2, mapping to min, middle and max bitrate.
                 if ((Int32)qualitySlider.Value == 0)
                 {
-                    videorateSlider.Value = (System.Double)iMin;
+                    videorateSlider.Value = iMin;
                 }
                 else if ((Int32)qualitySlider.Value == 1)
                 { 
-                   videorateSlider.Value = (System.Double)iMed;
+                   videorateSlider.Value = iMed;
                 }
                 else if ((Int32)qualitySlider.Value == 2)
                 {
-                    videorateSlider.Value = (System.Double)iMax;
+                    videorateSlider.Value = iMax;
                 }
             }
 
@@ -1565,16 +1565,16 @@ namespace MobileHD {
             {
                 string stdValue = mC[i].Value;
                 Int32 iValue = System.Convert.ToInt32(stdValue, 10);
-                double dValue = (System.Double)iValue;
+                double dValue = iValue;
                 // Profile framerates are integers scaled by 1000. Example: 29970 / 1000 = 29.97.
                 dValue = dValue / 1000;
                 dFrameRate[i] = dValue;
             }
 
-            dMinFps = (double)dFrameRate[0];
-            dMaxFps = (double)dFrameRate[mC.Count - 1];
+            dMinFps = dFrameRate[0];
+            dMaxFps = dFrameRate[mC.Count - 1];
             Int32 iMedCount = mC.Count / 2;
-            dMedFps = (double)dFrameRate[iMedCount];
+            dMedFps = dFrameRate[iMedCount];
 
             // Only min, middle and max framerates are offered, even if the profile lists more, so
             // the combo index equals the quality step in the three-entry case.
@@ -1910,7 +1910,7 @@ namespace MobileHD {
                 {
 
                     //Index 0 - OFF - dwUserChoice 1
-                    Int32 iValue = (System.Int32)(this.comboResizeMode.SelectedIndex + 1);
+                    Int32 iValue = this.comboResizeMode.SelectedIndex + 1;
                     // The profile numbers its choices from 1 while the combo starts at 0, so index
                     // 0 ("Off") becomes 1.
                     xmlImgEnhanceMode.Value = iValue.ToString();
@@ -1926,7 +1926,7 @@ namespace MobileHD {
             if (xmlResizeMode != null)
             {
                 //Index 0 - letterbox dwUserChoice 1
-                Int32 iValue = (System.Int32)(this.comboStretch.SelectedIndex + 1);
+                Int32 iValue = this.comboStretch.SelectedIndex + 1;
                 // Same +1 offset. Index 0 ("Letterbox") becomes 1.
                 xmlResizeMode.Value = iValue.ToString();
             }
@@ -2506,7 +2506,7 @@ namespace MobileHD {
             //reload app
             try
             {
-                ((this.listViewVideoDVD.ItemsSource) as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>).Clear();
+                (this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>).Clear();
             }
             catch
             {
@@ -2602,7 +2602,7 @@ namespace MobileHD {
             // title has chapters, iPos stays 0.
             for(int i=0;i<iCount;i++)
             {
-                VideoDVDListData.VideoDVDListItem item = ((this.listViewVideoDVD.ItemsSource) as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[i];
+                VideoDVDListData.VideoDVDListItem item = (this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[i];
                 
                 if(item.iNumberOfChapters>0
                     && item.lDuration>=iDur)
@@ -2612,7 +2612,7 @@ namespace MobileHD {
                 }
             }
 
-            VideoDVDListData.VideoDVDListItem parent = ((this.listViewVideoDVD.ItemsSource) as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iPos];
+            VideoDVDListData.VideoDVDListItem parent = (this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iPos];
             parent.IsSelected = true;
             //If it has Chapters
             bool bHidden = false;
@@ -2620,7 +2620,7 @@ namespace MobileHD {
             {
                 // Chapter rows are expected to follow their title directly in the list, so chapter
                 // i of the title at iPos is row iPos + i + 1.
-                VideoDVDListData.VideoDVDListItem itemC = ((this.listViewVideoDVD.ItemsSource) as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iPos+i+1];
+                VideoDVDListData.VideoDVDListItem itemC = (this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iPos+i+1];
                 
                 if( itemC.Visibility ==System.Windows.Visibility.Visible)
                 {
@@ -2638,12 +2638,12 @@ namespace MobileHD {
             // chapters are collapsed and "-" when they are open.
             if (bHidden)
             {
-                VideoDVDListData.VideoDVDListItem itemP = ((this.listViewVideoDVD.ItemsSource) as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iPos];
+                VideoDVDListData.VideoDVDListItem itemP = (this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iPos];
                 itemP.TitleNode = "+";
             }
             else
             {
-                VideoDVDListData.VideoDVDListItem itemP = ((this.listViewVideoDVD.ItemsSource) as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iPos];
+                VideoDVDListData.VideoDVDListItem itemP = (this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iPos];
                 itemP.TitleNode = "-";
             }
         }
@@ -2709,7 +2709,7 @@ namespace MobileHD {
 
             //Open Player...
             //Initial Player Window
-            this.contrMiniPlayer.miniPlayer_OpenDVD(vDVDItem.FileLink, vDVDItem.iTitle, (System.Int32)vDVDItem.ColLanguageIDs[(System.Int32)vDVDItem.iSelectedLanguage], (System.Int32)vDVDItem.ColSubpictureIDs[(System.Int32)vDVDItem.iSelectedSubpicture], (System.Int64)vDVDItem.lStartTime/10000000);
+            this.contrMiniPlayer.miniPlayer_OpenDVD(vDVDItem.FileLink, vDVDItem.iTitle, (System.Int32)vDVDItem.ColLanguageIDs[vDVDItem.iSelectedLanguage], (System.Int32)vDVDItem.ColSubpictureIDs[vDVDItem.iSelectedSubpicture], vDVDItem.lStartTime/10000000);
 
         
             // Each click on a title toggles its chapter rows. Re-invoking this handler with null
@@ -2724,7 +2724,7 @@ namespace MobileHD {
             VideoDVDListData.VideoDVDListItem itemC;
             for(int i=0;i<vDVDItem.iNumberOfChapters;i++)
             {
-                itemC = ((this.listViewVideoDVD.ItemsSource) as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iValue+i+1];
+                itemC = (this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iValue+i+1];
 
                 if( itemC.Visibility==System.Windows.Visibility.Visible)
                 {
@@ -2740,12 +2740,12 @@ namespace MobileHD {
 
             if (bHidden)
             {
-                VideoDVDListData.VideoDVDListItem itemP = ((this.listViewVideoDVD.ItemsSource) as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iValue];
+                VideoDVDListData.VideoDVDListItem itemP = (this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iValue];
                 itemP.TitleNode = "+";
             }
             else
             {
-                VideoDVDListData.VideoDVDListItem itemP = ((this.listViewVideoDVD.ItemsSource) as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iValue];
+                VideoDVDListData.VideoDVDListItem itemP = (this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iValue];
                 itemP.TitleNode = "-";
             }
 
@@ -2783,7 +2783,7 @@ namespace MobileHD {
             this.contCodec.Content = "DVD";
             this.contTime.Content = vFileItem.FileDuration;
             // The channels line shows the selected audio language, not a channel count.
-            this.contChannels.Content = vFileItem.ColLanguages[(System.Int32)vFileItem.iSelectedLanguage].ToString();
+            this.contChannels.Content = vFileItem.ColLanguages[vFileItem.iSelectedLanguage].ToString();
             this.contBitrate.Content = "-";
             this.contFrequence.Content = "48000 Hz";
             this.contFramerate.Content = vFileItem.FileFramerate;
@@ -3349,7 +3349,7 @@ namespace MobileHD {
             // The list is converted as a chain of calls: each finished item calls OnConvertStop,
             // which advances the index and calls back here. A cancel ends the chain at the next
             // call.
-            if (listViewVideoFiles.Items.Count > iCurConvertIndex && !(bConvertCanceled))
+            if (listViewVideoFiles.Items.Count > iCurConvertIndex && !bConvertCanceled)
             {
                 //has more Entrys...
                 VideoFileListData.VideoFileListItem vFileItem = (this.listViewVideoFiles.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoFileListData.VideoFileListItem>)[this.iCurConvertIndex];
@@ -3450,7 +3450,7 @@ namespace MobileHD {
                 }
                 iCurConvertIndex++;
             }
-            if (listViewVideoDVD.Items.Count > iCurConvertIndex && !(bConvertCanceled))
+            if (listViewVideoDVD.Items.Count > iCurConvertIndex && !bConvertCanceled)
             {
                 //has more Entrys...
                 VideoDVDListData.VideoDVDListItem vDVDItem = (this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>)[this.iCurConvertIndex];
@@ -3499,8 +3499,8 @@ namespace MobileHD {
                 }
                 // The selected language and subpicture indices are mapped to the stream IDs stored
                 // for this title.
-                int iAudioID= (int)vDVDItem.ColLanguageIDs[(int)vDVDItem.iSelectedLanguage];
-                int iSubPicID = (int)vDVDItem.ColSubpictureIDs[(int)vDVDItem.iSelectedSubpicture];
+                int iAudioID= (int)vDVDItem.ColLanguageIDs[vDVDItem.iSelectedLanguage];
+                int iSubPicID = (int)vDVDItem.ColSubpictureIDs[vDVDItem.iSelectedSubpicture];
                 
                 // The DVD title number, stream IDs and cut positions are all passed per item. The
                 // profile and extension are shared by every item of the run.
@@ -3635,8 +3635,8 @@ namespace MobileHD {
             progConvertAll.Value = (iSelectedCur - 1) * 100 + iProgressValue;
             // Scales the overall value back to 0..100 and truncates it. Example: 150 / 4 = 37.5,
             // shown as "37 %".
-            Int32 iPercent = (Int32)((progConvertAll.Value / iSelectedAll));
-            txtConvertAll.Text = (object)iPercent + " %";
+            Int32 iPercent = (Int32)(progConvertAll.Value / iSelectedAll);
+            txtConvertAll.Text = iPercent + " %";
 
             //get Current Time...
             dtConCurTime = System.DateTime.Now;
@@ -3730,14 +3730,14 @@ namespace MobileHD {
 
         private void gridMessage_IsVisibleChanged(System.Object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
-            if (!(bAppInitialized))
+            if (!bAppInitialized)
             {
                 return;
             }
 
             // Every message shown, from anywhere, hides the players. The guard skips this until
             // Window_Loaded has finished.
-            if ((gridMessage.Visibility == System.Windows.Visibility.Visible))
+            if (gridMessage.Visibility == System.Windows.Visibility.Visible)
             {
                 HideVideoWindow();
             }
@@ -3831,7 +3831,7 @@ namespace MobileHD {
                 }
 
                 //Open MiniPlayer...
-                contrCutPlayer.miniPlayer_OpenDVD(vDVDItem.FileLink, vDVDItem.iTitle, (System.Int32)vDVDItem.ColLanguageIDs[(System.Int32)vDVDItem.iSelectedLanguage], (System.Int32)vDVDItem.ColSubpictureIDs[(System.Int32)vDVDItem.iSelectedSubpicture], (System.Int64)vDVDItem.lStartTime/10000000);
+                contrCutPlayer.miniPlayer_OpenDVD(vDVDItem.FileLink, vDVDItem.iTitle, (System.Int32)vDVDItem.ColLanguageIDs[vDVDItem.iSelectedLanguage], (System.Int32)vDVDItem.ColSubpictureIDs[vDVDItem.iSelectedSubpicture], vDVDItem.lStartTime/10000000);
             }
         }
 
