@@ -334,9 +334,6 @@ namespace MobileHD {
             // ServiceManager receives the same day limits that the constructor gave RegSys.
             Ralbevel.Common.ServiceManager.Instance.Init(g_iMaxDemoDays, g_iMaxTrialDays);
             Ralbevel.Common.ServiceManager.Instance.CheckForUpgrade();
-            //Get Appname
-            System.Reflection.AssemblyTitleAttribute assemblyTitleAttribute = (System.Reflection.AssemblyTitleAttribute)System.Reflection.AssemblyTitleAttribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyTitleAttribute));
-            string sAppName = assemblyTitleAttribute.Title;
 
             //Initialize update...
             InitUpdate();
@@ -1831,15 +1828,11 @@ namespace MobileHD {
             xmlVEncoders.SelectSingleNode("iResize_height/@value").Value = iScreenSizeY.ToString();
             xmlVEncoders.SelectSingleNode("iResize_width/@value").Value = iScreenSizeX.ToString();
 
-            double dFrameRate = 0;
             System.Xml.XmlNode xmlFrameRate = xmlElement.SelectSingleNode("m_CmFile/dFrameRate/@value");
             string stdFrameRate = comboFramerate.Text;
             // A comma decimal separator from the current culture is written as a dot. Example:
             // "29,97" becomes "29.97".
             xmlFrameRate.Value = stdFrameRate.Replace(",", ".");
-
-            string timFramerate = string.Format("{0:F3}", dFrameRate);
-            timFramerate += " fps";
 
             // Get Audio
             xmlVEncoders = xmlElement.SelectSingleNode("m_CmFile/m_CmAudio/vEncoders");
@@ -2303,7 +2296,6 @@ namespace MobileHD {
 
             Int32 iValue = listViewVideoFiles.SelectedIndex;
             System.Collections.ObjectModel.ObservableCollection<VideoFileListData.VideoFileListItem> itemList = this.listViewVideoFiles.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoFileListData.VideoFileListItem>;
-            VideoFileListData.VideoFileListItem vFileItem = itemList[iValue];
 
             if (iValue == 0)
             {
@@ -2334,7 +2326,6 @@ namespace MobileHD {
 
             Int32 iValue = listViewVideoFiles.SelectedIndex;
             System.Collections.ObjectModel.ObservableCollection<VideoFileListData.VideoFileListItem> itemList = this.listViewVideoFiles.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoFileListData.VideoFileListItem>;
-            VideoFileListData.VideoFileListItem vFileItem = itemList[iValue];
 
             if (iValue == iCount - 1)
             {
@@ -3258,7 +3249,7 @@ namespace MobileHD {
             dtConStartTime = System.DateTime.Now;
             // dtConStartTime is the reference for the remaining-time estimate in
             // OnConvertProgress.
-            String sSec, sMin, sHour, sTime;
+            String sSec, sMin, sHour;
             sSec = string.Format("{0:D2}", dtConStartTime.Second);
             sMin = string.Format("{0:D2}", dtConStartTime.Minute);
             sHour = string.Format("{0:D2}", dtConStartTime.Hour);
@@ -3358,9 +3349,6 @@ namespace MobileHD {
                 bConvertCanceled = false;
 
                 //Add to Encoder....
-                string stdInputPath = vFileItem.FileLink;
-                string stdInputName = vFileItem.FileName;
-
                 // Cut positions travel with each item. A stop position of 0 means the item has no
                 // cut.
                 cEncoder.AddVideoFile(this, vFileItem.FileLink, vFileItem.FileName, TextboxConvertPath.Text, this.g_sExtension, this.g_sProfile, vFileItem.dCutStartPosition, vFileItem.dCutStopPosition);
