@@ -767,7 +767,7 @@ namespace MobileHD {
         {
             //Open Help
             string stdPath = System.AppDomain.CurrentDomain.BaseDirectory;
-            System.Diagnostics.Process prExplorer = new System.Diagnostics.Process();
+            System.Diagnostics.Process prHelp = new System.Diagnostics.Process();
             System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(stdPath);
             // The first help file found next to the executable is opened. Without one the method
             // returns.
@@ -782,11 +782,11 @@ namespace MobileHD {
                 return;
             }
 
-            prExplorer.StartInfo.FileName = stdPath + stdName;
+            prHelp.StartInfo.FileName = stdPath + stdName;
 
             try
             {
-                prExplorer.Start();
+                prHelp.Start();
             }
             catch
             {
@@ -825,8 +825,8 @@ namespace MobileHD {
 
             xmlMobileHD.Load(stdPath);
             xmlElementMobileHD = xmlMobileHD.DocumentElement;
-            System.Xml.XmlNode xmlNode1 = xmlElementMobileHD.SelectSingleNode("/MobileHD/Update/@UPDATE_TXT_CONNECTING");
-            this.txtUpdateText.Text = xmlNode1.Value;
+            System.Xml.XmlNode xmlTextNode = xmlElementMobileHD.SelectSingleNode("/MobileHD/Update/@UPDATE_TXT_CONNECTING");
+            this.txtUpdateText.Text = xmlTextNode.Value;
 
             // Marks the check as manual so RunWorkerCompleted fills the open dialog. A check that
             // is still running, such as the automatic one at start, reports there too.
@@ -1026,14 +1026,14 @@ namespace MobileHD {
                 xmlMobileHD.Load(stdPath);
                 xmlElementMobileHD = xmlMobileHD.DocumentElement;
 
-                System.Xml.XmlNode xmlNode1 = null;
+                System.Xml.XmlNode xmlTextNode = null;
 
                 // m_bUpdateAvailable is not reset in the code shown, so once an update was found,
                 // later checks keep reporting it.
                 if (this.m_bUpdateAvailable == true)
                 {
-                    xmlNode1 = xmlElementMobileHD.SelectSingleNode("/MobileHD/Update/@UPDATE_TXT_NEWUPDATE");
-                    this.txtUpdateText.Text = xmlNode1.Value;
+                    xmlTextNode = xmlElementMobileHD.SelectSingleNode("/MobileHD/Update/@UPDATE_TXT_NEWUPDATE");
+                    this.txtUpdateText.Text = xmlTextNode.Value;
                     this.btnUpdateDownload.Visibility = System.Windows.Visibility.Visible;
                     this.gridUpdate.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -1052,18 +1052,18 @@ namespace MobileHD {
                 xmlMobileHD.Load(stdPath);
                 xmlElementMobileHD = xmlMobileHD.DocumentElement;
 
-                System.Xml.XmlNode xmlNode1 = null;
+                System.Xml.XmlNode xmlTextNode = null;
 
                 // A manual check always reports a result in the dialog the button already opened.
                 if (this.m_bUpdateAvailable == false)
                 {
-                    xmlNode1 = xmlElementMobileHD.SelectSingleNode("/MobileHD/Update/@UPDATE_TXT_NOUPDATE");
-                    this.txtUpdateText.Text = xmlNode1.Value;
+                    xmlTextNode = xmlElementMobileHD.SelectSingleNode("/MobileHD/Update/@UPDATE_TXT_NOUPDATE");
+                    this.txtUpdateText.Text = xmlTextNode.Value;
                 }
                 if (this.m_bUpdateAvailable == true)
                 {
-                    xmlNode1 = xmlElementMobileHD.SelectSingleNode("/MobileHD/Update/@UPDATE_TXT_NEWUPDATE");
-                    this.txtUpdateText.Text = xmlNode1.Value;
+                    xmlTextNode = xmlElementMobileHD.SelectSingleNode("/MobileHD/Update/@UPDATE_TXT_NEWUPDATE");
+                    this.txtUpdateText.Text = xmlTextNode.Value;
                     this.btnUpdateDownload.Visibility = System.Windows.Visibility.Visible;
                 }
 
@@ -2768,19 +2768,19 @@ namespace MobileHD {
 
             Int32 iValue = listViewVideoDVD.SelectedIndex;
             System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem> itemList = this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>;
-            VideoDVDListData.VideoDVDListItem vFileItem = itemList[iValue];
+            VideoDVDListData.VideoDVDListItem vDVDItem = itemList[iValue];
 
-            this.contTitle.Content = vFileItem.FileName;
+            this.contTitle.Content = vDVDItem.FileName;
             this.contCodec.Content = "DVD";
-            this.contTime.Content = vFileItem.FileDuration;
+            this.contTime.Content = vDVDItem.FileDuration;
             // The channels line shows the selected audio language, not a channel count.
-            this.contChannels.Content = vFileItem.ColLanguages[vFileItem.iSelectedLanguage].ToString();
+            this.contChannels.Content = vDVDItem.ColLanguages[vDVDItem.iSelectedLanguage].ToString();
             this.contBitrate.Content = "-";
             this.contFrequence.Content = "48000 Hz";
-            this.contFramerate.Content = vFileItem.FileFramerate;
-            this.contResolution.Content = vFileItem.FileScreensize;
-            this.contMetaTitle.Content = vFileItem.MetaTitle;
-            this.contMetaComment.Content = vFileItem.MetaComment;
+            this.contFramerate.Content = vDVDItem.FileFramerate;
+            this.contResolution.Content = vDVDItem.FileScreensize;
+            this.contMetaTitle.Content = vDVDItem.MetaTitle;
+            this.contMetaComment.Content = vDVDItem.MetaComment;
             this.contVideoBitrate.Content = "6200 kbps";
             this.contAudioBitrate.Content = "384 kbps";
 
@@ -2836,10 +2836,10 @@ namespace MobileHD {
 
             Int32 iValue = listViewVideoDVD.SelectedIndex;
             System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem> itemList = this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>;
-            VideoDVDListData.VideoDVDListItem vFileItem = itemList[iValue];
+            VideoDVDListData.VideoDVDListItem vDVDItem = itemList[iValue];
 
 
-            string stdFile = vFileItem.FileLink;
+            string stdFile = vDVDItem.FileLink;
             string stdPath = stdFile.Remove(stdFile.LastIndexOf(@"\"));
 
             System.Diagnostics.Process.Start(stdPath);
@@ -2866,8 +2866,8 @@ namespace MobileHD {
 
             Int32 iValue = listViewVideoDVD.SelectedIndex;
             System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem> itemList = this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>;
-            VideoDVDListData.VideoDVDListItem vFileItem = itemList[iValue];
-            vFileItem.IsSelected = true;
+            VideoDVDListData.VideoDVDListItem vDVDItem = itemList[iValue];
+            vDVDItem.IsSelected = true;
         }
 
         private void menuDVDUncheckItem_Click(System.Object sender, System.Windows.RoutedEventArgs e)
@@ -2891,8 +2891,8 @@ namespace MobileHD {
 
             Int32 iValue = listViewVideoDVD.SelectedIndex;
             System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem> itemList = this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>;
-            VideoDVDListData.VideoDVDListItem vFileItem = itemList[iValue];
-            vFileItem.IsSelected = false;
+            VideoDVDListData.VideoDVDListItem vDVDItem = itemList[iValue];
+            vDVDItem.IsSelected = false;
         }
 
         private void menuDVDCheckAll_Click(System.Object sender, System.Windows.RoutedEventArgs e)
@@ -2908,8 +2908,8 @@ namespace MobileHD {
             {
                 //check this item
                 System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem> itemList = this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>;
-                VideoDVDListData.VideoDVDListItem vFileItem = itemList[i];
-                vFileItem.IsSelected = true;
+                VideoDVDListData.VideoDVDListItem vDVDItem = itemList[i];
+                vDVDItem.IsSelected = true;
             }
         }
 
@@ -2926,8 +2926,8 @@ namespace MobileHD {
             {
                 //uncheck this item
                 System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem> itemList = this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>;
-                VideoDVDListData.VideoDVDListItem vFileItem = itemList[i];
-                vFileItem.IsSelected = false;
+                VideoDVDListData.VideoDVDListItem vDVDItem = itemList[i];
+                vDVDItem.IsSelected = false;
             }
         }
 
@@ -3074,13 +3074,13 @@ namespace MobileHD {
 
                 Int32 iValue = listViewVideoDVD.SelectedIndex;
                 System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem> itemList = this.listViewVideoDVD.ItemsSource as System.Collections.ObjectModel.ObservableCollection<VideoDVDListData.VideoDVDListItem>;
-                VideoDVDListData.VideoDVDListItem vFileItem = itemList[iValue];
+                VideoDVDListData.VideoDVDListItem vDVDItem = itemList[iValue];
 
-                if (vFileItem.CoverLink != null)
+                if (vDVDItem.CoverLink != null)
                 {
                     //Save to dest...
                     System.Windows.Forms.SaveFileDialog sDiag = new System.Windows.Forms.SaveFileDialog();
-                    sDiag.FileName = vFileItem.FileName;
+                    sDiag.FileName = vDVDItem.FileName;
                     sDiag.DefaultExt = "jpg";
                     sDiag.Filter = "(*.jpg)|*.jpg";
                     if (sDiag.ShowDialog() != System.Windows.Forms.DialogResult.OK)
@@ -3091,7 +3091,7 @@ namespace MobileHD {
                     System.Net.WebClient client = new System.Net.WebClient();
                     try
                     {
-                        client.DownloadFile(vFileItem.CoverLink, sDiag.FileName);
+                        client.DownloadFile(vDVDItem.CoverLink, sDiag.FileName);
                     }
                     catch
                     {

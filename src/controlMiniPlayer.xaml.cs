@@ -291,13 +291,13 @@ namespace MobileHD
         {
             if (bMediaLoaded == false)
                 return;
-            System.Windows.Forms.SaveFileDialog ofd = new System.Windows.Forms.SaveFileDialog();
+            System.Windows.Forms.SaveFileDialog sDiag = new System.Windows.Forms.SaveFileDialog();
             // The suggested name is the displayed title. Both open methods set it, and the
             // bMediaLoaded check above ensures one of them has run.
-            ofd.FileName = contTitel.Content.ToString();
-            ofd.DefaultExt = "jpg";
-            ofd.Filter = "(*.jpg)|*.jpg";
-            if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            sDiag.FileName = contTitel.Content.ToString();
+            sDiag.DefaultExt = "jpg";
+            sDiag.Filter = "(*.jpg)|*.jpg";
+            if (sDiag.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 int pSize, pWidth, pHeight, pStride, pScreenWidth, pScreenHeight;
                 pSize = -1;
@@ -345,7 +345,7 @@ namespace MobileHD
                     // and come before Save.
                     oPlayer.GetSnapshot(pBuf.ToInt32(), bitmapData.Width, bitmapData.Height, bitmapData.Stride);
                     bitmap.UnlockBits(bitmapData);
-                    string fileName = ofd.FileName;
+                    string fileName = sDiag.FileName;
                     bitmap.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
                     bitmap.Dispose();
                 }
