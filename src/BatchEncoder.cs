@@ -161,7 +161,7 @@ namespace MobileHD
                 if (item.iTitle > 0)
                 {
                     title = new MediaReveal().ReadVideoDVD(item.sInput)[item.iTitle - 1];
-                    dLength = (item.dStop > 0 ? item.dStop : title.lDuration / 10000000.0) - item.dStart;
+                    dLength = (item.dStop > 0 ? item.dStop : (double)title.lDuration / System.TimeSpan.TicksPerSecond) - item.dStart;
                 }
                 else
                 {

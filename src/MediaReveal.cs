@@ -218,7 +218,7 @@ namespace MobileHD
             VideoDVDListData.VideoDVDListItem item = new VideoDVDListData.VideoDVDListItem();
             item.FileName = sName;
             item.FileLink = sIfoPath;
-            item.FileDuration = FormatTime(lDuration / 10000000.0);
+            item.FileDuration = FormatTime((double)lDuration / System.TimeSpan.TicksPerSecond);
             item.FileScreensize = title.sScreenSize;
             item.FileFramerate = FormatFramerate(title.dFramerate);
             item.MetaTitle = sDisc;
@@ -564,7 +564,7 @@ namespace MobileHD
             int iSeconds = FromBCD(data[iPos + 2]);
             int iFrames = FromBCD(data[iPos + 3] & 0x3F);
             double dFps = (data[iPos + 3] >> 6) == 1 ? 25 : 29.97;
-            return (long)(((iHours * 3600 + iMinutes * 60 + iSeconds) + iFrames / dFps) * 10000000);
+            return (long)(((iHours * 3600 + iMinutes * 60 + iSeconds) + iFrames / dFps) * System.TimeSpan.TicksPerSecond);
         }
 
         private static int FromBCD(int iValue)

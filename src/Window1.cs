@@ -2700,7 +2700,7 @@ namespace MobileHD {
 
             //Open Player...
             //Initial Player Window
-            this.contrMiniPlayer.miniPlayer_OpenDVD(vDVDItem.FileLink, vDVDItem.iTitle, (System.Int32)vDVDItem.ColLanguageIDs[vDVDItem.iSelectedLanguage], (System.Int32)vDVDItem.ColSubpictureIDs[vDVDItem.iSelectedSubpicture], vDVDItem.lStartTime/10000000);
+            this.contrMiniPlayer.miniPlayer_OpenDVD(vDVDItem.FileLink, vDVDItem.iTitle, (System.Int32)vDVDItem.ColLanguageIDs[vDVDItem.iSelectedLanguage], (System.Int32)vDVDItem.ColSubpictureIDs[vDVDItem.iSelectedSubpicture], vDVDItem.lStartTime / System.TimeSpan.TicksPerSecond);
 
         
             // Each click on a title toggles its chapter rows. Re-invoking this handler with null
@@ -3477,8 +3477,8 @@ namespace MobileHD {
                 // 600,000,000 give 30 to 90. Items with chapters pass 0 and -1 instead.
                 if (vDVDItem.iNumberOfChapters == 0)
                 {
-                    dStart = vDVDItem.lStartTime / 10000000;
-                    dStop = (vDVDItem.lStartTime + vDVDItem.lDuration) / 10000000;
+                    dStart = vDVDItem.lStartTime / System.TimeSpan.TicksPerSecond;
+                    dStop = (vDVDItem.lStartTime + vDVDItem.lDuration) / System.TimeSpan.TicksPerSecond;
                 }
                 else
                 {
@@ -3819,7 +3819,7 @@ namespace MobileHD {
                 }
 
                 //Open MiniPlayer...
-                contrCutPlayer.miniPlayer_OpenDVD(vDVDItem.FileLink, vDVDItem.iTitle, (System.Int32)vDVDItem.ColLanguageIDs[vDVDItem.iSelectedLanguage], (System.Int32)vDVDItem.ColSubpictureIDs[vDVDItem.iSelectedSubpicture], vDVDItem.lStartTime/10000000);
+                contrCutPlayer.miniPlayer_OpenDVD(vDVDItem.FileLink, vDVDItem.iTitle, (System.Int32)vDVDItem.ColLanguageIDs[vDVDItem.iSelectedLanguage], (System.Int32)vDVDItem.ColSubpictureIDs[vDVDItem.iSelectedSubpicture], vDVDItem.lStartTime / System.TimeSpan.TicksPerSecond);
             }
         }
 

@@ -41,7 +41,7 @@ namespace HDX4MediaPlayer2
         public void OpenDVD(string sIfoPath, int iTitle)
         {
             MobileHD.MediaReveal.DVDTitle title = new MobileHD.MediaReveal().ReadVideoDVD(sIfoPath)[iTitle - 1];
-            SetOpened(sIfoPath, title, title.sScreenSize, title.lDuration / 10000000.0);
+            SetOpened(sIfoPath, title, title.sScreenSize, (double)title.lDuration / System.TimeSpan.TicksPerSecond);
         }
 
         private void SetOpened(string sPath, MobileHD.MediaReveal.DVDTitle title, string sScreenSize, double dLength)
